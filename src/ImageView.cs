@@ -198,7 +198,7 @@ namespace AstroBlinker
                     for (int i = 0; i < blobs.Count; ++i)
                     {
                         BlobDetector.Blob b = blobs[i];
-                        PointF markerPos = new PointF(b.brightnessCentreX, b.brightnessCentreY);
+                        PointF markerPos = new PointF((float)b.brightnessCentreX, (float)b.brightnessCentreY);
                         renderMarker(e.Graphics, blobColor, markerPos, 2.5f, i.ToString());
                     }
                 }
