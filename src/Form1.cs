@@ -53,7 +53,7 @@ namespace AstroBlinker
                 Close();
                 return;
             }
-            imageViewA.setImage(Image.FromFile(ofd.FileName), null);
+            imageViewA.setImage(loadImage(ofd.FileName), null);
             addInfo("Image A = " + ofd.FileName);
 
             // Load Image B
@@ -62,7 +62,7 @@ namespace AstroBlinker
                 Close();
                 return;
             }
-            imageViewB.setImage(Image.FromFile(ofd.FileName), null);
+            imageViewB.setImage(loadImage(ofd.FileName), null);
             addInfo("Image B = " + ofd.FileName);
 
             // The Blink tab is shown only on success. On any failure the Info tab is shown, so the
@@ -71,6 +71,20 @@ namespace AstroBlinker
                 tabControl1.SelectedTab = tabPageBlink;
             } else {
                 tabControl1.SelectedTab = tabPageInfo;
+            }
+        }
+
+        private Image loadImage(string fileName) {
+            // FITS files are read as 16-bit gray data; every other file is left to Image.FromFile.
+            switch (System.IO.Path.GetExtension(fileName).ToLowerInvariant()) {
+                case ".fits":
+                case ".fit":
+                case ".fts":
+                    FITS fits = new FITS();
+                    fits.read(fileName);
+                    return fits.CreateBitmap();
+                default:
+                    return Image.FromFile(fileName);
             }
         }
 
