@@ -358,13 +358,13 @@ namespace AstroBlinker
                                 information += "no stars found";
                             else
                                 information += blobs.Count + " stars found";
-                            information += Environment.NewLine + "decreasing brightnessTreshold to " + brightnessTreshold.ToString("F2");
+                            information += Environment.NewLine + "decreasing brightnessTreshold to " + brightnessTreshold.ToString("F2") + Environment.NewLine;
                         }
                         else if (blobs != null && blobs.Count > 200)
                         {
                             brightnessTreshold = brightnessTreshold / 0.9;
                             information += blobs.Count + " stars found";
-                            information += Environment.NewLine + "increasing brightnessTreshold to " + brightnessTreshold.ToString("F2");
+                            information += Environment.NewLine + "increasing brightnessTreshold to " + brightnessTreshold.ToString("F2") + Environment.NewLine;
                         }
                     }
                 }
