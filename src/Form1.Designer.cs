@@ -137,7 +137,7 @@ namespace AstroBlinker
             this.textBoxAbout.Multiline = true;
             this.textBoxAbout.Name = "textBoxAbout";
             this.textBoxAbout.ReadOnly = true;
-            this.textBoxAbout.Size = new System.Drawing.Size(676, 0);
+            this.textBoxAbout.Size = new System.Drawing.Size(614, 165);
             this.textBoxAbout.TabIndex = 0;
             this.textBoxAbout.Text = resources.GetString("textBoxAbout.Text");
             // 
