@@ -40,7 +40,7 @@ namespace AstroBlinker
         /// </summary>
         public void read(string fileName)
         {
-            using (System.IO.FileStream fsIn = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+            using (System.IO.FileStream fsIn = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 using (System.IO.BinaryReader binReaderFile = new System.IO.BinaryReader(fsIn))
                 {
@@ -208,7 +208,8 @@ namespace AstroBlinker
 
         private double GetValueDouble(string line)
         {
-            return Convert.ToDouble(line.Substring(9, 21));
+            // FITS writes a period as the decimal mark, whatever the reader's culture.
+            return Convert.ToDouble(line.Substring(9, 21), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

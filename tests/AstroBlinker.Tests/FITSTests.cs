@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace AstroBlinker.Tests
@@ -14,11 +16,11 @@ namespace AstroBlinker.Tests
          * A 16-bit FITS image with BZERO 32768: discs of radius 5 at full scale on a ground at zero
          */
         internal static void WriteFits(string fileName, int width, int height, IEnumerable<Point> discs,
-            int bitpix = 16, int naxis = 2, bool end = true, int missingBytes = 0)
+            int bitpix = 16, int naxis = 2, bool end = true, int missingBytes = 0, string bzero = "32768")
         {
             var cards = new List<string> { "SIMPLE  =                    T", "BITPIX  = " + bitpix.ToString().PadLeft(20),
                 "NAXIS   = " + naxis.ToString().PadLeft(20), "NAXIS1  = " + width.ToString().PadLeft(20),
-                "NAXIS2  = " + height.ToString().PadLeft(20), "BZERO   =                32768" };
+                "NAXIS2  = " + height.ToString().PadLeft(20), "BZERO   = " + bzero.PadLeft(20) };
             if (end)
                 cards.Add("END");
             var bytes = new List<byte>(Encoding.ASCII.GetBytes(string.Concat(cards.Select(c => c.PadRight(80))).PadRight(2880)));
@@ -44,6 +46,39 @@ namespace AstroBlinker.Tests
             Exception e = Assert.Throws<Exception>(() => new FITS().read(fileName));
             Assert.Equal(message, e.Message);
             File.Delete(fileName);
+        }
+
+        [Fact]
+        public void ReadNeedsNoWriteAccess()
+        {
+            string fileName = Path.GetTempFileName();
+            WriteFits(fileName, 40, 30, new Point[0]);
+
+            // Another program holds the file open and lets others only read it.
+            using (new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                new FITS().read(fileName);
+            File.Delete(fileName);
+        }
+
+        [Fact]
+        public void ADecimalBzeroIsReadWithItsPeriodInAnyCulture()
+        {
+            string fileName = Path.GetTempFileName();
+            WriteFits(fileName, 40, 30, new[] { new Point(20, 15) }, bzero: "32768.0");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                FITS fits = new FITS();
+                fits.read(fileName);
+                using (Bitmap bitmap = fits.CreateBitmap())
+                    Assert.Equal("255 0", bitmap.GetPixel(20, 15).R + " " + bitmap.GetPixel(0, 0).R);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(fileName);
+            }
         }
     }
 }
