@@ -226,9 +226,9 @@ namespace AstroBlinker
             int width = bitmap.Width;
             int height = bitmap.Height;
             int[] blobLabels = new int[width * height];
-            // Label 0 marks background, so labels start at 1; more than labelMax - 1 separate runs
-            // of lit pixels would run past the end of L and the per-label arrays.
-            int labelMax = (width * height) / 4;
+            // Label 0 marks background, so labels start at 1. A new label goes only to a pixel with
+            // no lit neighbour before it, so there is at most one in each 2x2 cell, plus label 0.
+            int labelMax = ((width + 1) / 2) * ((height + 1) / 2) + 1;
             int[] L = new int[labelMax];
             int[] minXArr = new int[labelMax];
             int[] maxXArr = new int[labelMax];
@@ -257,12 +257,13 @@ namespace AstroBlinker
                     // labels the dark regions instead.
                     if (bitmapDetails.mask[pixelIndex] == matchVal)
                     {
-                        // Neighbour labels are read through L, so each pixel joins the smallest
-                        // label already reached by any touching lit pixel to the NW, N, NE or W.
-                        int labelPixelNW = ((x > 0) && (y > 0)) ? L[blobLabels[indexNW]] : 0;
-                        int labelPixelN = (y > 0) ? L[blobLabels[indexN]] : 0;
-                        int labelPixelNE = ((x < width - 1) && (y > 0)) ? L[blobLabels[indexNE]] : 0;
-                        int labelPixelW = ((x > 0)) ? L[blobLabels[indexW]] : 0;
+                        // Neighbour labels are followed through L to their roots, so each pixel
+                        // joins the smallest root reached by any touching lit pixel to the NW, N,
+                        // NE or W.
+                        int labelPixelNW = ((x > 0) && (y > 0)) ? rootLabel(L, blobLabels[indexNW]) : 0;
+                        int labelPixelN = (y > 0) ? rootLabel(L, blobLabels[indexN]) : 0;
+                        int labelPixelNE = ((x < width - 1) && (y > 0)) ? rootLabel(L, blobLabels[indexNE]) : 0;
+                        int labelPixelW = ((x > 0)) ? rootLabel(L, blobLabels[indexW]) : 0;
 
                         int minLabel = int.MaxValue;
                         if (labelPixelNW != 0 && labelPixelNW < minLabel)
@@ -307,7 +308,7 @@ namespace AstroBlinker
                             brightnessMassX[minLabel] += bitmapDetails.brightness[pixelIndex] * x;
                             brightnessMassY[minLabel] += bitmapDetails.brightness[pixelIndex] * y;
 
-                            // Every touching label is redirected to minLabel, so two runs that
+                            // Every touching root is redirected to minLabel, so two runs that
                             // meet lower down are joined into one blob when labels are resolved.
                             if (labelPixelNW != 0)
                             {
@@ -368,9 +369,9 @@ namespace AstroBlinker
                     // the image edge are not reported.
                     if (i == blobLabels[0])
                         continue;
-                    if (i == blobLabels[width])
+                    if (i == blobLabels[width - 1])
                         continue;
-                    if (i == blobLabels[width * height - width + 1])
+                    if (i == blobLabels[width * height - width])
                         continue;
                     if (i == blobLabels[width * height - 1])
                         continue;
@@ -402,9 +403,18 @@ namespace AstroBlinker
             return blobList;
         }
 
+        /*
+         * Follows L from a label to its root, the label its whole blob is joined into so far; 0 stays 0
+         */
+        private static int rootLabel(int[] L, int label)
+        {
+            while (L[label] != label)
+                label = L[label];
+            return label;
+        }
+
         /// <summary>
-        /// Greedy one-to-one matching: each entry in listB can be counted at most once, but a
-        /// single entry in listA can claim several entries of listB.
+        /// Greedy one-to-one matching: each entry in either list is counted at most once.
         /// </summary>
         private static int _matchCount(List<BlobDist> listA, List<BlobDist> listB, double epsilonDist, double epsilonAngle)
         {
@@ -424,6 +434,7 @@ namespace AstroBlinker
                     {
                         matchCount++;
                         matched[j] = true;
+                        break;
                     }
                 }
             }
@@ -620,8 +631,9 @@ namespace AstroBlinker
                         else
                         {
                             // Acos returns 0..PI, so the angle has no direction: mirrored patterns
-                            // give the same values.
-                            angleRad = Math.Acos(dot / (l0 * l1));
+                            // give the same values. Rounding can take the ratio of nearly parallel
+                            // vectors past 1, hence the clamp.
+                            angleRad = Math.Acos(Math.Max(-1, Math.Min(1, dot / (l0 * l1))));
                         }
                         
 
@@ -689,9 +701,9 @@ namespace AstroBlinker
                 var fields = new List<string>();
                 for (int c = 0; c < numCols; c++)
                 {
-                    // Uses the current culture, so the decimal mark may be a comma, which would
-                    // clash with the ", " between fields.
-                    fields.Add(distances[r, c].ToString("F02"));
+                    // The invariant culture keeps the decimal mark a period, clear of the ", "
+                    // between fields.
+                    fields.Add(distances[r, c].ToString("F02", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 lines.Add(string.Join(", ", fields.ToArray()));
             }
