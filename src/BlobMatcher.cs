@@ -91,8 +91,8 @@ namespace AstroBlinker
         }
 
         /// <summary>
-        /// This returns the unsigned angle between two vectors, in degrees, within 0..180. For
-        /// (1,0) and (0,1) it returns 90.
+        /// This returns the signed angle from the first vector to the second, in degrees, within
+        /// -180..180. For (1,0) and (0,1) it returns 90, for (1,0) and (0,-1) it returns -90.
         /// </summary>
         private static double angle(double dx0, double dy0, double dx1, double dy1)
         {
@@ -104,7 +104,7 @@ namespace AstroBlinker
                 return 0;
             }
 
-            double delta = Math.Acos(d0d1 / l1);
+            double delta = Math.Atan2(dx0 * dy1 - dy0 * dx1, d0d1);
             return delta / Math.PI * 180.0;
         }
     }
