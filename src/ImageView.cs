@@ -96,6 +96,7 @@ namespace AstroBlinker
         {
             if (image != null)
                 image.Dispose();
+            image = null;
 
             if (image2 != null)
                 image2.Dispose();
@@ -104,6 +105,7 @@ namespace AstroBlinker
             image = Image.FromFile(fileName);
 
             blobs = null;
+            resetScrollBars();
 
             repaint();
         }
@@ -114,6 +116,7 @@ namespace AstroBlinker
                 image.Dispose();
             if (image2 != null)
                 image2.Dispose();
+            base.Dispose();
         }
 
 
@@ -266,6 +269,7 @@ namespace AstroBlinker
             updateScrollBarThumbSize();
             vScrollBar1.Value = 0;
             hScrollBar1.Value = 0;
+            xOffset = yOffset = 0;
         }
 
         private void buttonZoomIn_Click(object sender, EventArgs e)
@@ -350,7 +354,7 @@ namespace AstroBlinker
                         // threshold, at most 10 times.
                         if (blobs != null && blobs.Count > 3 && blobs.Count < 200)
                             break; // good result
-                        if ((blobs == null || blobs.Count < 3))
+                        if ((blobs == null || blobs.Count <= 3))
                         {
                             // increase sensitivity
                             brightnessTreshold = brightnessTreshold * 0.9;
@@ -360,7 +364,7 @@ namespace AstroBlinker
                                 information += blobs.Count + " stars found";
                             information += Environment.NewLine + "decreasing brightnessTreshold to " + brightnessTreshold.ToString("F2") + Environment.NewLine;
                         }
-                        else if (blobs != null && blobs.Count > 200)
+                        else if (blobs != null && blobs.Count >= 200)
                         {
                             brightnessTreshold = brightnessTreshold / 0.9;
                             information += blobs.Count + " stars found";
@@ -462,6 +466,14 @@ namespace AstroBlinker
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                SetBlink(false);
+                if (image != null)
+                    image.Dispose();
+                if (image2 != null)
+                    image2.Dispose();
             }
             base.Dispose(disposing);
         }
