@@ -356,12 +356,7 @@ namespace AstroBlinker
 
                     // After folding, L[i] is set to its root label, so any later lookup of this
                     // label reaches the final blob in one step.
-                    int val = i;
-                    while (val != L[val])
-                    {
-                        val = L[val];
-                    }
-                    L[i] = val;
+                    L[i] = rootLabel(L, i);
                 }
                 else
                 {

@@ -112,10 +112,7 @@ namespace AstroBlinker
 
         public void Dispose()
         {
-            if (image != null)
-                image.Dispose();
-            if (image2 != null)
-                image2.Dispose();
+            // Dispose(true) below releases both images and the blink timer.
             base.Dispose();
         }
 
