@@ -19,7 +19,7 @@ namespace AstroBlinker
         
         
         private float xOffset, yOffset;
-        const float DELTA_SCALE = (float)1.25;  // zoom scale
+        const float DELTA_SCALE = 1.25f;  // zoom scale
         private float scale = 1;
         float rotationAngleDeg = 0;
 
@@ -38,7 +38,7 @@ namespace AstroBlinker
         public ImageView()
         {
             InitializeComponent();
-            this.pictureBox1.MouseWheel += panelImage_MouseWheel;
+            this.pictureBox1.MouseWheel += pictureBox1_MouseWheel;
         }
 
         public void SetBlink(bool b)
@@ -110,13 +110,6 @@ namespace AstroBlinker
             repaint();
         }
 
-        public void Dispose()
-        {
-            // Dispose(true) below releases both images and the blink timer.
-            base.Dispose();
-        }
-
-
         public void BitmapToScreen(PointF[] points)
         {
             if (image == null)
@@ -158,7 +151,7 @@ namespace AstroBlinker
             repaint();
         }
 
-        private void panelImage_Paint(object sender, PaintEventArgs e)
+        private void pictureBox1_Paint(object sender, PaintEventArgs e)
         {
             base.OnPaint(e);
 
@@ -193,14 +186,11 @@ namespace AstroBlinker
 
             if (blobs != null)
             {
-                using (SolidBrush blobColorBrush = new SolidBrush(blobColor))
+                for (int i = 0; i < blobs.Count; ++i)
                 {
-                    for (int i = 0; i < blobs.Count; ++i)
-                    {
-                        BlobDetector.Blob b = blobs[i];
-                        PointF markerPos = new PointF((float)b.brightnessCentreX, (float)b.brightnessCentreY);
-                        renderMarker(e.Graphics, blobColor, markerPos, 2.5f, i.ToString());
-                    }
+                    BlobDetector.Blob b = blobs[i];
+                    PointF markerPos = new PointF((float)b.brightnessCentreX, (float)b.brightnessCentreY);
+                    renderMarker(e.Graphics, blobColor, markerPos, BLOB_PEN_WIDTH, i.ToString());
                 }
             }
         }
@@ -214,16 +204,16 @@ namespace AstroBlinker
             if (p.IsEmpty)
                 return;
 
-            using (Pen redPen = new Pen(markerColor, penWidth))
+            using (Pen markerPen = new Pen(markerColor, penWidth))
             {
                 PointF[] pa = new PointF[] { new PointF(p.X, p.Y) };
                 BitmapToScreen(pa);
                 // Crosshair size grows with zoom, so it keeps its size relative to the stars.
                 int markerR = (int)(MARKER_R * scale);
                 int markerD = (int)(MARKER_D * scale);
-                g.DrawLine(redPen, pa[0].X, pa[0].Y - markerR, pa[0].X, pa[0].Y + markerR);
-                g.DrawLine(redPen, pa[0].X - markerR, pa[0].Y, pa[0].X + markerR, pa[0].Y);
-                g.DrawEllipse(redPen, pa[0].X - markerR, pa[0].Y - markerR, markerD, markerD);
+                g.DrawLine(markerPen, pa[0].X, pa[0].Y - markerR, pa[0].X, pa[0].Y + markerR);
+                g.DrawLine(markerPen, pa[0].X - markerR, pa[0].Y, pa[0].X + markerR, pa[0].Y);
+                g.DrawEllipse(markerPen, pa[0].X - markerR, pa[0].Y - markerR, markerD, markerD);
                 if (!string.IsNullOrEmpty(label))
                 {
                     using (SolidBrush brush = new SolidBrush(markerColor))
@@ -307,7 +297,7 @@ namespace AstroBlinker
             repaint();
         }
 
-         private void panelImage_MouseWheel(object sender, MouseEventArgs e)
+         private void pictureBox1_MouseWheel(object sender, MouseEventArgs e)
         {
             if (e.Delta < 0)
             {
@@ -335,9 +325,9 @@ namespace AstroBlinker
                 Cursor.Current = Cursors.WaitCursor;
 
                 double brightnessTreshold = 0.98;
-                int blobMinOuterDiameter = 10;
-                int blobMaxOuterDiameter = 300;
-                byte fuzzyDiameter = 1;
+                int minBlobMass = 10;
+                int maxBlobMass = 300;
+                byte matchVal = 1;
 
                 // Detection works on a copy, so the displayed image is never touched.
                 using (Bitmap bm = new Bitmap(this.image))
@@ -345,7 +335,7 @@ namespace AstroBlinker
                     int cycles = 10;
                     for (int i = 0; i < cycles; ++i)
                     {
-                        blobs = BlobDetector.detectBlobs(bm, brightnessTreshold, blobMinOuterDiameter, blobMaxOuterDiameter, fuzzyDiameter);
+                        blobs = BlobDetector.detectBlobs(bm, brightnessTreshold, minBlobMass, maxBlobMass, matchVal);
 
                         // Accept a result with 4 to 199 blobs; otherwise retry with a new
                         // threshold, at most 10 times.
@@ -379,7 +369,7 @@ namespace AstroBlinker
             }
         }
 
-        private void panelImage_MouseHover(object sender, EventArgs e)
+        private void pictureBox1_MouseHover(object sender, EventArgs e)
         {
             // The wheel handler is on the picture box, which only gets wheel events while it has
             // focus.
@@ -521,10 +511,10 @@ namespace AstroBlinker
             this.pictureBox1.Size = new System.Drawing.Size(467, 368);
             this.pictureBox1.TabIndex = 3;
             this.pictureBox1.TabStop = false;
-            this.pictureBox1.Paint += new System.Windows.Forms.PaintEventHandler(this.panelImage_Paint);
+            this.pictureBox1.Paint += new System.Windows.Forms.PaintEventHandler(this.pictureBox1_Paint);
             this.pictureBox1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseDown);
             this.pictureBox1.MouseLeave += new System.EventHandler(this.pictureBox1_MouseLeave);
-            this.pictureBox1.MouseHover += new System.EventHandler(this.panelImage_MouseHover);
+            this.pictureBox1.MouseHover += new System.EventHandler(this.pictureBox1_MouseHover);
             this.pictureBox1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseMove);
             this.pictureBox1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseUp);
             // 
