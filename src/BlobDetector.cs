@@ -38,7 +38,7 @@ namespace AstroBlinker
             BitmapData bitmapData = bitmap.LockBits(rect, ImageLockMode.ReadOnly, bitmap.PixelFormat);
 
             int bitsPerPixel = Image.GetPixelFormatSize(bitmap.PixelFormat);
-            int bytesPerPixel = (int)(bitsPerPixel / 8);
+            int bytesPerPixel = bitsPerPixel / 8;
             // Stride is negative for bottom-up bitmaps; the absolute value is used as the row
             // length of the copied buffer.
             int stride = Math.Abs(bitmapData.Stride);
@@ -48,7 +48,6 @@ namespace AstroBlinker
 
             // Copy the RGB values into the array.
             Marshal.Copy(bitmapData.Scan0, pixelValues, 0, bytes);
-            IntPtr ptr = bitmapData.Scan0;
 
             int index = 0;
             for (int row = 0; row < bitmap.Height; row++)
@@ -59,33 +58,32 @@ namespace AstroBlinker
                     // bytesPerPixel, so rows are addressed with stride rather than width.
                     int pixelPos = row * stride + col * bytesPerPixel;
 
-                    double valO = 0; double valG = 0; double valR = 0;
+                    double valR = 0; double valG = 0; double valB = 0;
 
                     // Only 8, 24 and 32 bits per pixel are read; for any other format the pixel
                     // stays black, with brightness 0.
                     switch (bitsPerPixel)
                     {
                         case 8:
-                            valO = pixelValues[pixelPos];
-                            valG = valO;
-                            valR = valO;
+                            valR = pixelValues[pixelPos];
+                            valG = valR;
+                            valB = valR;
                             break;
                         // GDI+ stores 24 and 32 bit pixels in B, G, R order, so the first byte
                         // goes to the last argument of FromArgb.
                         case 24:
-                            valR = pixelValues[pixelPos];
+                            valB = pixelValues[pixelPos];
                             valG = pixelValues[pixelPos + 1];
-                            valO = pixelValues[pixelPos + 2];
+                            valR = pixelValues[pixelPos + 2];
                             break;
                         case 32:
-                            valR = pixelValues[pixelPos];
+                            valB = pixelValues[pixelPos];
                             valG = pixelValues[pixelPos + 1];
-                            valO = pixelValues[pixelPos + 2];
-                            double alpha = pixelValues[pixelPos+3];
+                            valR = pixelValues[pixelPos + 2];
                             break;
                     }
 
-                    Color pixelColor = Color.FromArgb((int)valO, (int)valG, (int)valR);
+                    Color pixelColor = Color.FromArgb((int)valR, (int)valG, (int)valB);
 
                     // Color.GetBrightness returns a value in 0..1, which is the scale that
                     // brightnessTreshold is compared against.
@@ -439,20 +437,16 @@ namespace AstroBlinker
 
         public static int matchCount(List<BlobDist> listA, List<BlobDist> listB, double epsilonDist, double epsilonAngle)
         {
-            int returnVar;
-
             // The shorter list is passed first, so the outer loop runs over the smaller of the two
             // lists.
             if (listA.Count <= listB.Count)
             {
-                returnVar = _matchCount(listA, listB, epsilonDist, epsilonAngle);
+                return _matchCount(listA, listB, epsilonDist, epsilonAngle);
             }
             else
             {
-                returnVar = _matchCount(listB, listA, epsilonDist, epsilonAngle);
+                return _matchCount(listB, listA, epsilonDist, epsilonAngle);
             }
-
-            return returnVar;
         }
 
         /// <summary>
@@ -680,8 +674,7 @@ namespace AstroBlinker
             double x = x1 - x0;
             double y = y1 - y0;
 
-            double distance = Math.Sqrt(x * x + y * y);
-            return distance;
+            return Math.Sqrt(x * x + y * y);
         }
 
         public static void distanceTableToFile(string fileName, double[,] distances)
