@@ -119,7 +119,7 @@ namespace AstroBlinker
                         throw new Exception("NAXIS1 and NAXIS2 must not be negative");
                     // This is computed in long so that large axis sizes cannot overflow int. For
                     // example, 4096 x 4096 pixels is 33554432 bytes.
-                    long dataBytes = (long)this.naxis1 * (long)this.naxis2 * 2L;
+                    long dataBytes = (long)this.naxis1 * this.naxis2 * 2L;
                     // Position is already past the header, so this checks only the remaining data
                     // bytes.
                     if (dataBytes > fsIn.Length - fsIn.Position)
@@ -182,7 +182,7 @@ namespace AstroBlinker
                     byte bdat = (byte)(fdat);
 
                     // Writing the same value to all three channels of Format24bppRgb gives gray.
-                    int ofs = x * 3 + xpos;
+                    int ofs = x * bytesPerPixel + xpos;
                     pixels[ofs] = bdat;
                     pixels[ofs + 1] = bdat;
                     pixels[ofs + 2] = bdat;
