@@ -15,21 +15,21 @@ namespace AstroBlinker
         {
             // At least three candidates per image are required, because the transform is fitted
             // from exactly three star pairs.
-            var best3A = BlobDetector.getBlobInfos(blobsA, 500);
-            if (best3A == null || best3A.Count < 3)
+            var blobInfosA = BlobDetector.getBlobInfos(blobsA, 500);
+            if (blobInfosA == null || blobInfosA.Count < 3)
             {
                 return null;
             }
 
-            var best3B = BlobDetector.getBlobInfos(blobsB, 500);
-            if (best3B == null || best3B.Count < 3)
+            var blobInfosB = BlobDetector.getBlobInfos(blobsB, 500);
+            if (blobInfosB == null || blobInfosB.Count < 3)
             {
                 return null;
             }
 
             double maxRadialDistanceDifference = 2;
-            double maxAspectRatioDifference = 15;
-            var findBestList = BlobDetector.FindBestMatches(best3A, best3B, maxRadialDistanceDifference, maxAspectRatioDifference);
+            double maxAngleDifference = 15;
+            var findBestList = BlobDetector.FindBestMatches(blobInfosA, blobInfosB, maxRadialDistanceDifference, maxAngleDifference);
             // Fewer than three matches means no triangle can be formed, so null is returned
             // instead of a partial fit.
             if (findBestList.Count < 3)
@@ -37,7 +37,7 @@ namespace AstroBlinker
                 return null;
             }
 
-            int iA1 = best3A[0].blobIndex, iA2 = best3A[1].blobIndex, iA3 = best3A[2].blobIndex;
+            int iA1 = blobInfosA[0].blobIndex, iA2 = blobInfosA[1].blobIndex, iA3 = blobInfosA[2].blobIndex;
             var xA1 = blobsA[iA1].brightnessCentreX;
             var yA1 = blobsA[iA1].brightnessCentreY;
 
@@ -47,11 +47,11 @@ namespace AstroBlinker
             var yA3 = blobsA[iA3].brightnessCentreY;
 
 
-            // findBestList holds indices into best3B, ordered to pair with best3A[0..2]. It is
-            // indexed twice to reach the blob.
-            int iB1 = best3B[findBestList[0]].blobIndex;
-            int iB2 = best3B[findBestList[1]].blobIndex;
-            int iB3 = best3B[findBestList[2]].blobIndex;
+            // findBestList holds indices into blobInfosB, ordered to pair with blobInfosA[0..2]. It
+            // is indexed twice to reach the blob.
+            int iB1 = blobInfosB[findBestList[0]].blobIndex;
+            int iB2 = blobInfosB[findBestList[1]].blobIndex;
+            int iB3 = blobInfosB[findBestList[2]].blobIndex;
 
             var xB1 = blobsB[iB1].brightnessCentreX;
             var yB1 = blobsB[iB1].brightnessCentreY;
@@ -84,8 +84,8 @@ namespace AstroBlinker
             blobTransformation.dx = dx;
             blobTransformation.dy = dy;
             blobTransformation.theta = theta;
-            blobTransformation.x0 = (xB1 + xB2 + xB3) / 3;
-            blobTransformation.y0 = (yB1 + yB2 + yB3) / 3;
+            blobTransformation.x0 = xcogB;
+            blobTransformation.y0 = ycogB;
 
             return blobTransformation;
         }
