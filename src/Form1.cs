@@ -9,7 +9,7 @@ namespace AstroBlinker
 {
     public partial class Form1 : System.Windows.Forms.Form
     {
-        private const double DBL_Constant = 0.9;
+        private const double DBL_DistanceConstraintFactor = 0.9;
 
         private const String STR_DidNotCalculateAnyInterStarDistancesInImageA = "Did not calculate any inter star distances in Image A";
         private const String STR_DidNotCalculateAnyInterStarDistancesInImageB = "Did not calculate any inter star distances in Image B";
@@ -206,9 +206,9 @@ namespace AstroBlinker
 
             // CALCULATE DISTANCES BETWEEN STARS IN IMAGE A
             double distanceConstraintA = Math.Max(imageViewA.getImage().Width, imageViewA.getImage().Height); 
-            // The longer side of A scaled by DBL_Constant caps which star pairs are measured. A
-            // 4000x3000 image gives 4000 * 0.9 = 3600 pixels.
-            var blobDistancesA = BlobDistances.CalculateBlobDistances(imageViewA.blobs, distanceConstraintA * DBL_Constant);
+            // The longer side of A scaled by DBL_DistanceConstraintFactor caps which star pairs are
+            // measured. A 4000x3000 image gives 4000 * 0.9 = 3600 pixels.
+            var blobDistancesA = BlobDistances.CalculateBlobDistances(imageViewA.blobs, distanceConstraintA * DBL_DistanceConstraintFactor);
             if (blobDistancesA == null || blobDistancesA.Count == 0) {
                 addInfo(STR_DidNotCalculateAnyInterStarDistancesInImageA);
                 MessageBox.Show(STR_DidNotCalculateAnyInterStarDistancesInImageA);
@@ -219,7 +219,7 @@ namespace AstroBlinker
             // CALCULATE DISTANCES BETWEEN STARS IN IMAGE B
             double distanceConstraintB = Math.Min(imageViewB.getImage().Width, imageViewB.getImage().Height); 
             // For B the shorter side is used. A 4000x3000 image gives 3000 * 0.9 = 2700 pixels.
-            var blobDistancesB = BlobDistances.CalculateBlobDistances(imageViewB.blobs, distanceConstraintB * DBL_Constant);
+            var blobDistancesB = BlobDistances.CalculateBlobDistances(imageViewB.blobs, distanceConstraintB * DBL_DistanceConstraintFactor);
             if (blobDistancesB == null || blobDistancesB.Count == 0) {
                 addInfo(STR_DidNotCalculateAnyInterStarDistancesInImageB);
                 MessageBox.Show(STR_DidNotCalculateAnyInterStarDistancesInImageB);
@@ -260,26 +260,26 @@ namespace AstroBlinker
             // APPLY THE TRANSFORMATION
             PointF[] bitmapPoints = {
                     new PointF( 0,  0),
-                    new PointF( (float)imageViewB.getImage().Width, 0),
-                    new PointF( 0,  (float)imageViewB.getImage().Height)
+                    new PointF( imageViewB.getImage().Width, 0),
+                    new PointF( 0,  imageViewB.getImage().Height)
                 };
 
-            Matrix transformation = new Matrix();
+            Matrix transformationMatrix = new Matrix();
 
             // The translation is set on the matrix before the rotation, and GDI+ composes them in
             // that order. Changing the order or the pivot moves where B lands.
-            transformation.Translate((float)idealTransformation.dx, (float)idealTransformation.dy);
+            transformationMatrix.Translate((float)idealTransformation.dx, (float)idealTransformation.dy);
             // The rotation is applied about B's centre of gravity of the matched stars. The sign
             // is negated so the mapped B turns back onto A's orientation.
-            transformation.RotateAt((float)(-idealTransformation.theta), new PointF((float)idealTransformation.cogB_x, (float)idealTransformation.cogB_y));
+            transformationMatrix.RotateAt((float)(-idealTransformation.theta), new PointF((float)idealTransformation.cogB_x, (float)idealTransformation.cogB_y));
             // This overwrites bitmapPoints in place, so the array is B's corners in A's
             // coordinates from here on.
-            transformation.TransformPoints(bitmapPoints);
+            transformationMatrix.TransformPoints(bitmapPoints);
 
             this.transformation = new Transformation {
                         offset = new PointF((float)idealTransformation.dx, (float)idealTransformation.dy), 
                         rotation = (float)idealTransformation.theta,
-                        TransformationMatrix = transformation,
+                        TransformationMatrix = transformationMatrix,
                         bitmapPoints = bitmapPoints
             };
             createTransformedBitmap();
@@ -288,15 +288,13 @@ namespace AstroBlinker
         }
 
         private void buttonDonate_Click(object sender, EventArgs e) {
-            String uri = "";
-
             String business = "donations@maker.example";
 
             String itemName = "AstroBlinker%20Donation";
             String countryCodeEnglish = "US";
             String currencyCode = "USD";
 
-            uri = uri +
+            String uri =
                       "https://www.paypal.com/cgi-bin/webscr?cmd=_donations&business=" + business +
                       "&lc=" + countryCodeEnglish +
                       "&item_name=" + itemName +
