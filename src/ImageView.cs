@@ -444,7 +444,6 @@ namespace AstroBlinker
             setImage(null);
 
             scale = 1;
-            xOffset = yOffset = 0;
             resetScrollBars();
         }
 
